@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public enum FollowUpQuestionType { DistanceFromConsensus, DifficultRank, FlipsPerRound, None}
+
+[Serializable]
+[CreateAssetMenu]
+public class SessionSettings
+{
+    public bool serialLoad;
+    public List<Question> questions = new List<Question>();
+    /// <summary>
+    /// These fields are serialised defaults; values set on a stored asset take their place.
+    /// </summary>
+    public int responsesPerRound = 3;
+    public int numRounds = 3;
+    public FollowUpQuestionType followUpQuestion;
+
+    public AggregationMechanism aggregationMechanism;
+    [Header("Aggregation Settings")]
+    public int hyperswarmSize = 3;
+    public int bootstrappingSamples = 5;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class SliderController : MonoBehaviour {
+
+    void Start() {
+
+    }
+
+    void Update() {
+    
+    }
+}
