@@ -182,9 +182,9 @@ public class FlipChartController : MonoBehaviour
         List<float> confidenceResponses = followUpScreen.GetResponses();
 
         ConfidenceResponse response = new ConfidenceResponse(
-            pageID: currentPage,
-            announcedUser: user, 
-            confidence: confidenceResponses);
+            _page: currentPage,
+            _user: user, 
+            _responses: confidenceResponses);
         player.LogConfidenceMessage(response); 
 
         animator.SetTrigger("Submit Confidence");
@@ -210,10 +210,10 @@ public class FlipChartController : MonoBehaviour
         lastResponsesToQuestions[gameState.pageQuestionIDs[currentPage]] = currentOrder; 
 
         QuestionResponse response = new QuestionResponse(
-            pageID: currentPage, 
-            announcedUser: user,
-            announcedRanking: currentOrder,
-            moved: listController.moveHistory.GetMoveHistory()[0]);
+            _page: currentPage, 
+            _user: user,
+            _finalList: currentOrder,
+            _initialList: listController.moveHistory.GetMoveHistory()[0]);
         player.LogRankingMessage(response);
 
         animator.SetInteger("Follow Up Question Type", (int) gameState.sessionSettings.followUpQuestion); 

@@ -232,7 +232,9 @@ public class ListController : MonoBehaviour {
     }
 
     public List<string> GetCurrentOrder() {
-        return currentOrder;
+        return GetComponentsInChildren<ListElement>()
+            .ToList().Select(o => o.name)
+            .ToList();
     }
 
     public List<ListElement> GetListElements() {

@@ -94,3 +94,5 @@ public class Question : ScriptableObject {
         }
     }
 }
+
+public enum RankingType { mostToLeast, leastToMost }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum FollowUpQuestionType { DistanceFromConsensus, DifficultRank, FlipsPerRound, None}
+public enum FollowUpQuestionType { none, top, topBot, scaledRanking }
 
 [Serializable]
 [CreateAssetMenu]
@@ -22,3 +22,5 @@ public class SessionSettings
     public int hyperswarmSize = 3;
     public int bootstrappingSamples = 5;
 }
+
+public enum AggregationMechanism { hyperswarm, bootstrapping }

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class User {
+    public string username;
+    public string id;
+
+    public void AssignUniqueID() {
+        id = Guid.NewGuid().ToString();
+    }
+}
