@@ -111,11 +111,10 @@ public static class Scenes {
             Text("Page Details", moderator.questionDetailViewPrefab.transform);
     }
 
-    public static QuestionUploader Upload(string sessionFile) {
+    public static void Upload(string sessionFile) {
         QuestionUploader uploader = Add<QuestionUploader>("Question Uploader");
         uploader.database = Database();
         uploader.questionSet = Session(sessionFile);
-        return uploader;
     }
 
     static SessionSettings Session(string file) => JsonUtility.FromJson<SessionSettings>(File.ReadAllText(file));

@@ -19,7 +19,7 @@ namespace Firebase.Database {
         public DatabaseReference Child(string childPath) => new DatabaseReference(path.Concat(childPath.Split('/')).ToArray());
 
         /// <summary>A child under a new unique key.</summary>
-        public DatabaseReference Push() => Child(DateTime.UtcNow.Ticks.ToString("x") + Guid.NewGuid().ToString("N").Substring(0, 8));
+        public DatabaseReference Push() => Child(Guid.NewGuid().ToString("N"));
 
         /// <summary>Stores the value at this path and saves the file.</summary>
         public Task SetRawJsonValueAsync(string json) {

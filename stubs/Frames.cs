@@ -62,7 +62,7 @@ namespace UnityEngine {
                 if (Runs(b)) Call(b, "Update");
             }
             foreach (Coroutine routine in coroutines.ToList()) {
-                if (Time.time >= routine.resumeAt) Advance(routine);
+                if (Time.time > routine.resumeAt) Advance(routine);
             }
         }
 
@@ -104,7 +104,7 @@ namespace UnityEngine {
                     } else if (top.Current is IEnumerator nested) {
                         stack.Push(nested);
                     } else {
-                        coroutine.resumeAt = top.Current is WaitForSeconds wait ? Time.time + wait.seconds : 0;
+                        coroutine.resumeAt = Time.time + (top.Current is WaitForSeconds wait ? wait.seconds : 0);
                         return;
                     }
                 }

@@ -138,7 +138,6 @@ namespace UnityEngine {
         public Transform parent => parentTransform;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentTransform.children.IndexOf(this);
 
         public void SetParent(Transform newParent) {
             if (parentTransform != null) parentTransform.children.Remove(this);
