@@ -6,7 +6,7 @@ public enum FollowUpQuestionType { none, top, topBot, scaledRanking }
 
 [Serializable]
 [CreateAssetMenu]
-public class SessionSettings
+public class SessionSettings : ScriptableObject
 {
     public bool serialLoad;
     public List<Question> questions = new List<Question>();
