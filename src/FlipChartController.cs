@@ -76,6 +76,7 @@ public class FlipChartController : MonoBehaviour
         {
             // This means we're being held on the wait screen 
             animator.SetBool("Waiting For Responses", false); 
+            waitScreen.gameObject.SetActive(false);
             LoadNextPage(); 
         }
 

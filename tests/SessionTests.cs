@@ -66,10 +66,7 @@ public sealed class Session : IDisposable {
     readonly List<Running> programs = new List<Running>();
 
     public Session() {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        string port = " --port " + ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        string port = PortArgument();
         Start("server --session session.json" + port).ReadLine();
         Running moderator = Start("moderator" + port), ann = Start("player" + port), bob = Start("player" + port);
         Screens["moderator"] = moderator.WaitFor("Users Online: 2");
@@ -122,20 +119,29 @@ public sealed class Session : IDisposable {
         upload.Exit();
     }
 
+    /// <summary>The start's port option with a port that is free on this machine.</summary>
+    public static string PortArgument() {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        string port = " --port " + ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
     Running Start(string arguments) {
         var program = new Running(arguments, DatabaseFile);
         programs.Add(program);
         return program;
     }
 
-    static void Join(Running player, string name) {
+    public static void Join(Running player, string name) {
         player.Type("type " + name, "click Submit Username", "click Show Animation");
         player.WaitFor("[Begin]\n");
         player.Type("click Begin");
         player.WaitFor("Q1:");
     }
 
-    static void Rank(Running player, params string[] drags) {
+    public static void Rank(Running player, params string[] drags) {
         player.Type("click Get Started");
         foreach (string drag in drags) player.Type(drag, "wait 0.2");
         player.Type("click Submit Ranking", "click Submit Confidence");
@@ -222,6 +228,27 @@ public class SessionTests : IClassFixture<Session> {
         Assert.Contains("Wait Text: Waiting for 1 more responses", Screen("wait"));
         Assert.Contains("Question: Q1: Rank these planets", Screen("later round"));
         Assert.DoesNotContain("Waiting", Screen("later round"));
+    }
+
+    /// <summary>With serialLoad, Bob's ranking opens the question's next round and the next question at once.</summary>
+    [Fact]
+    public void Job08_WaitScreenOpensTheFirstOfTwoPagesThatOpenAtOnce() {
+        JsonNode settings = JsonNode.Parse(File.ReadAllText("session.json"));
+        settings["serialLoad"] = true;
+        File.WriteAllText("serial.json", settings.ToJsonString());
+        string port = Session.PortArgument(), database = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+        using Running server = new Running("server --session serial.json" + port, database);
+        server.ReadLine();
+        using Running ann = new Running("player" + port, database), bob = new Running("player" + port, database);
+        Session.Join(ann, "Ann");
+        Session.Rank(ann);
+        ann.WaitFor("Waiting");
+        Session.Join(bob, "Bob");
+        Session.Rank(bob);
+        string screen = ann.WaitFor("Round 2");
+        File.Delete(database);
+        Assert.Contains("Question: Q1: Rank these planets", screen);
+        Assert.Contains("Progress: Question 2 of 4", screen);
     }
 
     [Fact]
